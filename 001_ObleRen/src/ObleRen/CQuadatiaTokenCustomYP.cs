@@ -1,0 +1,11 @@
+using System.Net.Sockets;
+
+namespace ObleRen
+{
+	public class CQuadatiaTokenCustomYP
+	{
+        public CQuadatiaTokenCustomYP()
+		{
+        }
+    }
+}
