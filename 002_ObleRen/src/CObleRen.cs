@@ -154,6 +154,11 @@ namespace ObleRen
     public class CObleRen
     {
         /// <summary>
+        /// 协议类型：YP（7E 协议），FunListen 把它交给端口上接入的每个连接
+        /// </summary>
+        public const int QUADATIA_TcpTokenProtocolType_QUADATIA_YP = 1;
+
+        /// <summary>
         /// 连接回调
         /// </summary>
         /// <param name="p_Object"></param>

@@ -85,6 +85,7 @@ namespace ObleRen
         public static void FunConnectNew(Object p_Obj)
         {
             AsyncUserToken token = (AsyncUserToken)p_Obj;
+            token.m_oUserObj = new CQuadatiaTokenCustomYP();
         }
         //连接关闭
         public static void FunConnectClose(Object p_Obj)
