@@ -20,7 +20,7 @@ namespace ObleRen
                 }
                 CQuadatiaPublicNameSpace.CQuadatiaPublic.FunLogWrite(8, "FunReceiveThread-Log; %s", "接收到数据:" + HardwareGprs.CPublic.FunByteArrayToHexStr(pParam.m_bsBuffer));
 
-                pParam.m_iMessageContentLen = (pParam.m_bsBuffer[3] & 0x03FF) << 8 & 0xFF00
+                pParam.m_iMessageContentLen = (pParam.m_bsBuffer[3] & 0x03) << 8 & 0xFF00
                                     | pParam.m_bsBuffer[4] & 0xFF;
                 if ((pParam.m_bsBuffer[3] & 0x20) == 0)
                 {
