@@ -40,9 +40,9 @@ namespace ObleRen.Tests
             Assert.Equal("58 28 10 00 5A 00 01 81 00 00 00 00 34 12 01 02 03 05 99 0D", Hex(CPublic.FunGetSendByte(0x5A, 2, (ushort)0x1234, 1, 2, 3, 5, 1, 1)));
             Assert.Equal("58 28 0F 00 5A 00 00 00 00 00 00 00 34 12 01 02 03 03 0D", Hex(CPublic.FunGetSendByte(0x5A, 2, (ushort)0x1234, 1, 2, 3)));
             Assert.Null(CPublic.FunGetSendByte(0x5A, 1, (ushort)0x1234, 1, 2, 3, 5, 1, 1));
-            Assert.Equal(new byte[] { 0x00, 0x80 }, CTerminal.FunPart(CPublic.Fun5AXieYiDaBao(0x5A, 0, 1, null, 1), 6, 2));
-            Assert.Equal(new byte[] { 0x01, 0x00 }, CTerminal.FunPart(CPublic.Fun5AXieYiDaBao(0x5A, 0, 0, null, 2), 6, 2));
-            Assert.Equal(new byte[] { 0x00, 0x01 }, CTerminal.FunPart(CPublic.Fun5AXieYiDaBaoChild(0x5B, 1, 0, null), 6, 2));
+            Assert.Equal(new byte[] { 0x00, 0x80 }, CPublic.FunCutBytes(CPublic.Fun5AXieYiDaBao(0x5A, 0, 1, null, 1), 6, 2));
+            Assert.Equal(new byte[] { 0x01, 0x00 }, CPublic.FunCutBytes(CPublic.Fun5AXieYiDaBao(0x5A, 0, 0, null, 2), 6, 2));
+            Assert.Equal(new byte[] { 0x00, 0x01 }, CPublic.FunCutBytes(CPublic.Fun5AXieYiDaBaoChild(0x5B, 1, 0, null), 6, 2));
         }
 
         [Fact]

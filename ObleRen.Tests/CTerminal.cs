@@ -145,16 +145,10 @@ namespace ObleRen.Tests
         /// </summary>
         internal static byte[] FunPosition(uint p_Status, string p_ExtraHex)
         {
-            return FunHex("00000001" + p_Status.ToString("X8") + (22543096).ToString("X8") + (114057865).ToString("X8")
+            return HardwareGprs.CPublic.Fun16StrToByteArray("00000001" + p_Status.ToString("X8") + (22543096).ToString("X8") + (114057865).ToString("X8")
                           + "0032" + "0258" + "005A" + "261218123456" + p_ExtraHex);
         }
 
-        internal static byte[] FunHex(string p_Hex)
-        {
-            byte[] l_Bytes = new byte[p_Hex.Length / 2];
-            for (int i = 0; i < l_Bytes.Length; i++) l_Bytes[i] = Convert.ToByte(p_Hex.Substring(i * 2, 2), 16);
-            return l_Bytes;
-        }
 
         internal void FunSend(byte[] p_Data)
         {
@@ -218,16 +212,9 @@ namespace ObleRen.Tests
         internal static void FunAssertReply(byte[] p_Reply, ushort p_MessageId, string p_BodyHex)
         {
             Assert.Equal(p_MessageId, (ushort)(p_Reply[0] << 8 | p_Reply[1]));
-            Assert.Equal(m_bsPhone, FunPart(p_Reply, 4, 6));
+            Assert.Equal(m_bsPhone, HardwareGprs.CPublic.FunCutBytes(p_Reply, 4, 6));
             int l_iLen = (p_Reply[2] & 0x03) << 8 | p_Reply[3];
             Assert.Equal(p_BodyHex, BitConverter.ToString(p_Reply, 12, l_iLen).Replace("-", ""));
-        }
-
-        internal static byte[] FunPart(byte[] p_Data, int p_Index, int p_Len)
-        {
-            byte[] l_Part = new byte[p_Len];
-            Array.Copy(p_Data, p_Index, l_Part, 0, p_Len);
-            return l_Part;
         }
 
         public void Dispose()

@@ -72,7 +72,7 @@ namespace ObleRen.Tests
         [Fact]
         public void Register_RepliesSerialResultAndPhoneText()
         {
-            byte[] l_Body = CTerminal.FunHex("002C012C" + "4142434445" + "5431".PadRight(40, '0') + "31323334353637" + "01" + "D4C142");
+            byte[] l_Body = HardwareGprs.CPublic.Fun16StrToByteArray("002C012C" + "4142434445" + "5431".PadRight(40, '0') + "31323334353637" + "01" + "D4C142");
             using (CTerminal l_Terminal = new CTerminal())
             {
                 l_Terminal.FunSend(CTerminal.FunFrame(0x0100, l_Body, 0x0102));
@@ -106,7 +106,7 @@ namespace ObleRen.Tests
             int l_iMark = CWindow.FunView().Length;
             using (CTerminal l_Terminal = new CTerminal())
             {
-                l_Terminal.FunSend(CTerminal.FunFrame(0x0001, CTerminal.FunHex("0065810000"), 4));
+                l_Terminal.FunSend(CTerminal.FunFrame(0x0001, HardwareGprs.CPublic.Fun16StrToByteArray("0065810000"), 4));
                 CWindow.FunWaitView(l_iMark, "接收数据: 7E 00 01 00 05 01 39 12 34 56 78 00 04 00 65 81 00 00");
                 Assert.Empty(l_Terminal.FunReplies(1, 500));
             }
@@ -133,7 +133,7 @@ namespace ObleRen.Tests
             using (CTerminal l_Terminal = new CTerminal())
             {
                 byte[] l_Escaped = CTerminal.FunFrame(0x0002, m_bsEmpty, 0x7E7D);
-                Assert.Contains((byte)0x7D, CTerminal.FunPart(l_Escaped, 1, l_Escaped.Length - 2));
+                Assert.Contains((byte)0x7D, HardwareGprs.CPublic.FunCutBytes(l_Escaped, 1, l_Escaped.Length - 2));
                 l_Terminal.FunSend(l_Escaped);
                 CTerminal.FunAssertReply(FunOneReply(l_Terminal), 0x8001, "7E7D000200");
 
@@ -151,9 +151,9 @@ namespace ObleRen.Tests
                 CTerminal.FunAssertReply(l_Replies[2], 0x8001, "0016000200");
 
                 byte[] l_Split = CTerminal.FunFrame(0x0002, m_bsEmpty, 23);
-                l_Terminal.FunSend(CTerminal.FunPart(l_Split, 0, 6));
+                l_Terminal.FunSend(HardwareGprs.CPublic.FunCutBytes(l_Split, 0, 6));
                 Thread.Sleep(300);
-                l_Terminal.FunSend(CTerminal.FunPart(l_Split, 6, l_Split.Length - 6));
+                l_Terminal.FunSend(HardwareGprs.CPublic.FunCutBytes(l_Split, 6, l_Split.Length - 6));
                 l_Replies = l_Terminal.FunReplies(5, 1500);
                 Assert.Equal(4, l_Replies.Count);
                 CTerminal.FunAssertReply(l_Replies[3], 0x8001, "0017000200");
@@ -168,7 +168,7 @@ namespace ObleRen.Tests
                 byte[] l_BadCheck = CTerminal.FunFrame(0x0002, m_bsEmpty, 31);
                 l_BadCheck[l_BadCheck.Length - 2] ^= 0x01;
                 byte[] l_BadLength = CTerminal.FunFrame(0x0002, m_bsEmpty, 32, 0x0002);
-                byte[] l_BadEscape = CTerminal.FunHex("7E0002000001391234567800217D037E");
+                byte[] l_BadEscape = HardwareGprs.CPublic.Fun16StrToByteArray("7E0002000001391234567800217D037E");
                 l_Terminal.FunSend(l_BadCheck);
                 l_Terminal.FunSend(l_BadLength);
                 l_Terminal.FunSend(l_BadEscape);
@@ -190,9 +190,9 @@ namespace ObleRen.Tests
             {
                 byte[] l_Long = new byte[4200];
                 l_Long[0] = 0x7E;
-                l_Terminal.FunSend(CTerminal.FunPart(l_Long, 0, 4000));
+                l_Terminal.FunSend(HardwareGprs.CPublic.FunCutBytes(l_Long, 0, 4000));
                 Assert.False(l_Terminal.FunClosed(500));
-                l_Terminal.FunSend(CTerminal.FunPart(l_Long, 4000, 200));
+                l_Terminal.FunSend(HardwareGprs.CPublic.FunCutBytes(l_Long, 4000, 200));
                 Assert.True(l_Terminal.FunClosed());
             }
         }
