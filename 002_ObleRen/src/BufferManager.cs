@@ -1,6 +1,6 @@
 /*
- * Allocates one large receive buffer and hands each SocketAsyncEventArgs its own fixed-size slice
- * of it, so that the many small receive buffers do not fragment the heap.
+ * 接收缓冲区管理：一次分配一整块大缓冲区，给每个 SocketAsyncEventArgs 分一段固定大小的区域，
+ * 避免大量小缓冲区造成内存碎片。
  */
 using System.Net.Sockets;
 
@@ -51,8 +51,8 @@ namespace ObleRen
         /// <summary>
         /// 给接收对象分配一段缓冲区，没有剩余时返回 false
         /// </summary>
-        /// <param name="p_Args"></param>
-        /// <returns></returns>
+        /// <param name="p_Args">接收对象</param>
+        /// <returns>是否分配成功</returns>
         public bool SetBuffer(SocketAsyncEventArgs p_Args)
         {
             if (m_iCurrentIndex + m_iBufferSize > m_iTotalBytes)
