@@ -28,6 +28,10 @@ namespace CQuadatiaPublicNameSpace
         /// 日志文件锁
         /// </summary>
         private static readonly Object m_oLogLock = new Object();
+        /// <summary>
+        /// 日志目录：程序目录下的 Log
+        /// </summary>
+        private static readonly string m_strLogDir = Path.Combine(Path.GetDirectoryName(typeof(CQuadatiaPublic).Assembly.Location), "Log");
 
         /// <summary>
         /// 写日志
@@ -53,11 +57,10 @@ namespace CQuadatiaPublicNameSpace
                 l_Content.Append(p_Format, l_IndexSource, p_Format.Length - l_IndexSource);
 
                 DateTime l_Now = DateTime.Now;
-                string l_Dir = Path.Combine(Path.GetDirectoryName(typeof(CQuadatiaPublic).Assembly.Location), "Log");
                 lock (m_oLogLock)
                 {
-                    Directory.CreateDirectory(l_Dir);
-                    File.AppendAllText(Path.Combine(l_Dir, l_Now.ToString("yyyy-MM-dd") + ".log"),
+                    Directory.CreateDirectory(m_strLogDir);
+                    File.AppendAllText(Path.Combine(m_strLogDir, l_Now.ToString("yyyy-MM-dd") + ".log"),
                                        l_Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + p_Level + "] " + l_Content + "\r\n", Encoding.UTF8);
                 }
             }
