@@ -139,10 +139,7 @@ namespace ObleRen.Tests
 
                 byte[] l_First = CTerminal.FunFrame(0x0002, m_bsEmpty, 21);
                 byte[] l_Second = CTerminal.FunFrame(0x0002, m_bsEmpty, 22);
-                byte[] l_Both = new byte[l_First.Length + l_Second.Length];
-                l_First.CopyTo(l_Both, 0);
-                l_Second.CopyTo(l_Both, l_First.Length);
-                l_Terminal.FunSend(l_Both);
+                l_Terminal.FunSend(HardwareGprs.CPublic.FunAddBytes(l_First, l_Second, 0, l_Second.Length));
                 var l_Replies = l_Terminal.FunReplies(3);
                 Assert.Equal(3, l_Replies.Count);
                 // Each frame is handled on its own thread-pool thread, so the two replies may come in either order.
