@@ -43,6 +43,11 @@ namespace ObleRen.Tests
             Assert.Equal(new byte[] { 0x00, 0x80 }, CPublic.FunCutBytes(CPublic.Fun5AXieYiDaBao(0x5A, 0, 1, null, 1), 6, 2));
             Assert.Equal(new byte[] { 0x01, 0x00 }, CPublic.FunCutBytes(CPublic.Fun5AXieYiDaBao(0x5A, 0, 0, null, 2), 6, 2));
             Assert.Equal(new byte[] { 0x00, 0x01 }, CPublic.FunCutBytes(CPublic.Fun5AXieYiDaBaoChild(0x5B, 1, 0, null), 6, 2));
+            byte[] l_5B = null;
+            System.Threading.Thread l_Thread = new System.Threading.Thread(() => l_5B = CPublic.FunGetSendByte(0x5B, 2, (ushort)0x1234, 1)) { IsBackground = true };
+            l_Thread.Start();
+            Assert.True(l_Thread.Join(2000));
+            Assert.Equal(CPublic.FunGetSendByte(0x5B, 2, (ushort)0x1234), l_5B);
         }
 
         [Fact]
@@ -102,6 +107,8 @@ namespace ObleRen.Tests
             Assert.Equal(Encoding.ASCII.GetBytes("12345"), CPublic.FunIntToByte(12345, 3));
             Assert.Equal("02 01 05 00 00 00 07 61 62", Hex(CPublic.FunGetByte("%m%d%c%s", (ushort)0x0102, 5, 7, "ab")));
             Assert.Equal("01 02 00 00 00 05 07 61 62", Hex(CPublic.FunGetByteBig("%m%d%c%s", (ushort)0x0102, 5, 7, "ab")));
+            Assert.Equal(68, CPublic.FunGetByte("%x%f", new byte[60], 0.0).Length);
+            Assert.Equal("00 00 00 00 00 00 00 00", Hex(CPublic.FunGetByteBig("%f", 0.0)));
             Assert.Equal(new byte[] { 1, 3, 4 }, CPublic.FunAddBytes(new byte[] { 1 }, new byte[] { 2, 3, 4 }, 1, 2));
             Assert.Equal(new byte[] { 2, 3 }, CPublic.FunCutBytes(new byte[] { 1, 2, 3, 4 }, 1, 2));
             Assert.Null(CPublic.FunCutBytes(new byte[] { 1, 2 }, 1, 2));
@@ -115,6 +122,7 @@ namespace ObleRen.Tests
 
         public class CItem
         {
+            public int this[int p_iIndex] { get { return p_iIndex; } }
             public string Name { get; set; }
             public int Count { get; set; }
             public List<CItem> Items { get; set; }
@@ -125,6 +133,7 @@ namespace ObleRen.Tests
         {
             CItem l_Item = new CItem { Name = "a:b,{c}", Count = 3, Items = new List<CItem> { new CItem { Name = "d", Count = 1, Items = new List<CItem>() } } };
             Assert.Equal("{\"Name\":'a：b，｛c｝',\"Count\":3,\"Items\":[{\"Name\":'d',\"Count\":1,\"Items\":[]}]}", CPublic.ObjectToJson(l_Item));
+            Assert.Equal("{\"Name\":null,\"Count\":0,\"Items\":null}", CPublic.ObjectToJson(new CItem()));
             Assert.Equal("[]", CPublic.JiHeToJson(new CItem[0]));
             Assert.Equal("x<br/>\\\\\"\"", CPublic.StringToJson("x\r\n\\\""));
             Assert.Equal("ab", CPublic.DeleteLast("ab,"));
@@ -148,7 +157,7 @@ namespace ObleRen.Tests
         public void Places()
         {
             Assert.Equal(111175.56, CPublic.FunDegreesToMetres(114, 22, 114, 23), 1);
-            Assert.Equal(0, CPublic.FunDegreesToMetres(114, 22, 114, 22), 3);
+            Assert.Equal(0, CPublic.FunDegreesToMetres(118, 24.5, 118, 24.5), 3);
             Assert.Equal("Jz0020", CPublic.FunGetLbsDbNameEX(0));
             Assert.Equal("Jz2040", CPublic.FunGetLbsDbNameEX(2001));
             Assert.Equal("Jz2830", CPublic.FunGetLbsDbNameEX(30000));

@@ -51,20 +51,23 @@ namespace HardwareGprs
                 s.Write(bsPostData, 0, bsPostData.Length);
                 s.Close();
                 //创建响应 
-                WebResponse response = request.GetResponse();
-                // 获取响应流
-                s = response.GetResponseStream();
-                StreamReader sr = new StreamReader(s, System.Text.Encoding.GetEncoding("utf-8"));
-                string rspMsg = sr.ReadToEnd();
-                try
+                string rspMsg;
+                using (WebResponse response = request.GetResponse())
                 {
-                    s.Dispose();
-                    s.Close();
-                    sr.Dispose();
-                    sr.Close();
+                    // 获取响应流
+                    s = response.GetResponseStream();
+                    StreamReader sr = new StreamReader(s, System.Text.Encoding.GetEncoding("utf-8"));
+                    rspMsg = sr.ReadToEnd();
+                    try
+                    {
+                        s.Dispose();
+                        s.Close();
+                        sr.Dispose();
+                        sr.Close();
+                    }
+                    catch
+                    { }
                 }
-                catch
-                { }
                 System.Xml.XmlDocument oDoc = new System.Xml.XmlDocument();
                 oDoc.LoadXml(rspMsg);
                 string info = oDoc.DocumentElement.SelectSingleNode("status").InnerText;
@@ -384,7 +387,7 @@ namespace HardwareGprs
                 p_JingDu1 *= DEF_PI;
                 p_WeiDu2 *= DEF_PI;
                 p_JingDu2 *= DEF_PI;
-                return 111120 * M_PI * Math.Acos(Math.Sin(p_WeiDu1) * Math.Sin(p_WeiDu2) + Math.Cos(p_WeiDu1) * Math.Cos(p_WeiDu2) * Math.Cos(p_JingDu2 - p_JingDu1)) * 1.0005;
+                return 111120 * M_PI * Math.Acos(Math.Max(-1, Math.Min(1, Math.Sin(p_WeiDu1) * Math.Sin(p_WeiDu2) + Math.Cos(p_WeiDu1) * Math.Cos(p_WeiDu2) * Math.Cos(p_JingDu2 - p_JingDu1)))) * 1.0005;
             }
             catch (Exception ex)
             {
@@ -1190,10 +1193,10 @@ namespace HardwareGprs
         {
             try
             {
-                int iTotalLen = 0;
+                int iTotalLen = p_Str.Length;
                 for (int i = 0; i < p_Data.Length; i++)
                 {
-                    iTotalLen += p_Data[i].ToString().Length * 4;
+                    iTotalLen += p_Data[i] is byte[] ? ((byte[])p_Data[i]).Length : p_Data[i].ToString().Length * 4 + 8;
                 }
                 byte[] btBuffer = new byte[iTotalLen];
                 int iDataIndex = 0;
@@ -1244,7 +1247,7 @@ namespace HardwareGprs
                             break;
                         case 'x':
                             {
-                                byte[] btTemp = (byte[])p_Data[iDataIndex];
+                                byte[] btTemp = (byte[])((byte[])p_Data[iDataIndex]).Clone();
                                 Array.Reverse(btTemp);
                                 Array.Copy(btTemp, 0, btBuffer, iLen, btTemp.Length);
                                 iLen += btTemp.Length;
@@ -1263,7 +1266,6 @@ namespace HardwareGprs
                         case 't':
                             {
                                 byte[] btTemp = Encoding.ASCII.GetBytes(Convert.ToDateTime(p_Data[iDataIndex]).ToString("yyyy-MM-dd HH:mm:ss.fff"));
-                                Array.Reverse(btTemp);
                                 Array.Copy(btTemp, 0, btBuffer, iLen, btTemp.Length);
                                 iLen += btTemp.Length;
                                 iDataIndex++;
@@ -1284,7 +1286,6 @@ namespace HardwareGprs
                                 Array.Reverse(btTemp);
                                 Array.Copy(btTemp, 0, btBuffer, iLen, btTemp.Length);
                                 iLen += btTemp.Length;
-                                iDataIndex++;
                             }
                             break;
                     }
@@ -1314,10 +1315,10 @@ namespace HardwareGprs
         {
             try
             {
-                int iTotalLen = 0;
+                int iTotalLen = p_Str.Length;
                 for (int i = 0; i < p_Data.Length; i++)
                 {
-                    iTotalLen += p_Data[i].ToString().Length * 4;
+                    iTotalLen += p_Data[i] is byte[] ? ((byte[])p_Data[i]).Length : p_Data[i].ToString().Length * 4 + 8;
                 }
                 byte[] btBuffer = new byte[iTotalLen];
                 int iDataIndex = 0;
@@ -1401,7 +1402,6 @@ namespace HardwareGprs
                                 byte[] btTemp = Encoding.ASCII.GetBytes("%");
                                 Array.Copy(btTemp, 0, btBuffer, iLen, btTemp.Length);
                                 iLen += btTemp.Length;
-                                iDataIndex++;
                             }
                             break;
                     }
@@ -1434,9 +1434,14 @@ namespace HardwareGprs
                 System.Reflection.PropertyInfo[] propertyInfos = jsonObject.GetType().GetProperties();
                 for (int i = 0; i < propertyInfos.Length; i++)
                 {
+                    if (propertyInfos[i].GetIndexParameters().Length > 0) continue;
                     object objValue = propertyInfos[i].GetGetMethod().Invoke(jsonObject, null);
                     string strValue = string.Empty;
-                    if (objValue is DateTime || objValue is Guid || objValue is TimeSpan)
+                    if (objValue == null)
+                    {
+                        strValue = "null";
+                    }
+                    else if (objValue is DateTime || objValue is Guid || objValue is TimeSpan)
                     {
                         strValue = "'" + objValue.ToString() + "'";
                     }
@@ -1480,7 +1485,7 @@ namespace HardwareGprs
                 strResult = value;
                 strResult = strResult.Replace("{", "｛").Replace("}", "｝").Replace(":", "：").Replace(",", "，").Replace("[", "【").Replace("]", "】").Replace(";", "；").Replace("\n", "<br/>").Replace("\r", "");
                 strResult = strResult.Replace("\t", " ");
-                strResult = strResult.Replace("'", "'");
+                strResult = strResult.Replace("'", "＇");
                 strResult = strResult.Replace("\\", "\\\\");
                 strResult = strResult.Replace("\"", "\"\"");
             }
@@ -1545,8 +1550,8 @@ namespace HardwareGprs
                 {
                     try
                     {
-                        string[] strKeyValue = strItems[i].ToString().Split(':');
-                        if (strKeyValue[0].Contains(p_Parameter))
+                        string[] strKeyValue = strItems[i].ToString().Split(new char[] { ':' }, 2);
+                        if (strKeyValue[0].Replace('\'', ' ').Replace('"', ' ').Trim() == p_Parameter)
                         {
                             strResult = strKeyValue[1].ToString().Replace('\'', ' ').Trim().ToString().Replace('"', ' ').Trim();
                             break;
@@ -1582,9 +1587,9 @@ namespace HardwareGprs
                 {
                     try
                     {
-                        if (strItems[i].Contains(p_Parameter))
+                        if (strItems[i].Split(':')[0].Trim() == p_Parameter)
                         {
-                            dtResult = DateTime.Parse(strItems[i].Substring(5, strItems[i].Length - 5));
+                            dtResult = DateTime.Parse(strItems[i].Substring(strItems[i].IndexOf(':') + 1));
                         }
                     }
                     catch (Exception ex)
@@ -1879,6 +1884,10 @@ namespace HardwareGprs
                                 p_iChuChangSheZhi = int.Parse(p_Data[p_Index].ToString());
                                 p_Index++;
                             }
+                            else
+                            {
+                                p_Index++;
+                            }
                         }
                         break;
                     case 0x5B:
@@ -1890,6 +1899,10 @@ namespace HardwareGprs
                                 byte[] btTemp = BitConverter.GetBytes(Convert.ToUInt16(p_Data[p_Index]));
                                 Array.Copy(btTemp, 0, p_Byte, pIndex, btTemp.Length);
                                 pIndex += btTemp.Length;
+                                p_Index++;
+                            }
+                            else
+                            {
                                 p_Index++;
                             }
                         }
