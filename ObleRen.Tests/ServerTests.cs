@@ -214,6 +214,13 @@ namespace ObleRen.Tests
         [Fact]
         public void Slots_MoreTerminalsThanConnectionsOneAfterAnother_AllServed()
         {
+            // A frame then a bad byte: its reply is sent after the server closed the connection, and the slot must still send for the next terminal.
+            using (CTerminal l_Terminal = new CTerminal())
+            {
+                byte[] l_Frame = CTerminal.FunFrame(0x0002, m_bsEmpty, 0x0100);
+                l_Terminal.FunSend(HardwareGprs.CPublic.FunAddBytes(l_Frame, new byte[] { 0x7F }, 0, 1));
+                l_Terminal.FunReplies(2, 2000);
+            }
             for (ushort i = 1; i <= 105; i++)
             {
                 using (CTerminal l_Terminal = new CTerminal())
@@ -221,6 +228,20 @@ namespace ObleRen.Tests
                     l_Terminal.FunSend(CTerminal.FunFrame(0x0002, m_bsEmpty, i));
                     CTerminal.FunAssertReply(FunOneReply(l_Terminal), 0x8001, i.ToString("X4") + "000200");
                 }
+            }
+            // Connections that the server closes for a bad first byte give their slots back too.
+            for (int i = 0; i < 105; i++)
+            {
+                using (CTerminal l_Terminal = new CTerminal())
+                {
+                    l_Terminal.FunSend(new byte[] { 0x7F });
+                    Assert.True(l_Terminal.FunClosed());
+                }
+            }
+            using (CTerminal l_Terminal = new CTerminal())
+            {
+                l_Terminal.FunSend(CTerminal.FunFrame(0x0002, m_bsEmpty, 0x0101));
+                CTerminal.FunAssertReply(FunOneReply(l_Terminal), 0x8001, "0101000200");
             }
         }
 

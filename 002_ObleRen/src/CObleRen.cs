@@ -3,10 +3,10 @@
  * FunCObleRen to size the buffers, pool and connection semaphore, then Init with callbacks to
  * pre-build one token per connection, then FunListen for each port. Each accept takes a semaphore
  * permit, pops a token's receive args, reports the new connection and starts a receive loop. That
- * loop passes every chunk to the receive callback until a zero-byte or failed read reaches
- * CloseClientSocket, which returns the args and the permit. Sends go through a per-token queue
- * guarded by m_bSendBusy, so only one SendAsync is outstanding per connection, and each finished
- * send is reported on a thread-pool thread.
+ * loop passes every chunk to the receive callback until a zero-byte or failed read, or a read
+ * that can't be posted, reaches CloseClientSocket, which returns the args and the permit. Sends go
+ * through a per-token queue guarded by m_bSendBusy, so only one SendAsync is outstanding per
+ * connection, and each finished send is reported on a thread-pool thread.
  */
 using System;
 using System.Collections.Generic;
@@ -403,7 +403,7 @@ namespace ObleRen
         /// <param name="e"></param>
         private static void ProcessAccept(SocketAsyncEventArgs e)
         {
-            SocketAsyncEventArgs l_IOReceive;
+            SocketAsyncEventArgs l_IOReceive = null;
             AsyncUserToken l_UserToken;
             // A failed accept, including the abort caused by closing the listener, goes to
             // FunListenCloseExe instead of re-arming the accept.
@@ -411,8 +411,8 @@ namespace ObleRen
             {
                 //原子操作增1  
                 Interlocked.Increment(ref m_numConnectedSockets);
-                // Failures while setting up this one client are swallowed, so the port still
-                // re-arms its accept afterwards.
+                // A failure while setting up this one client closes it and frees its slot, and
+                // the port still re-arms its accept afterwards.
                 try
                 {
                     //连接成功设置Socket  
@@ -451,6 +451,10 @@ namespace ObleRen
                 }
                 catch (Exception)
                 {
+                    if (null != l_IOReceive)
+                    {
+                        CloseClientSocket(l_IOReceive);
+                    }
                 }
                 //尝试重新监听客户端连接请求
                 StartAccept(e);
@@ -473,7 +477,8 @@ namespace ObleRen
                 try
                 {
                     // Only the socket is closed here; the token is reset and returned to the pool
-                    // later, when its pending receive fails and reaches CloseClientSocket.
+                    // later, when its pending receive fails, or the next receive can't be posted,
+                    // and reaches CloseClientSocket.
                     p_Token.Socket.Close();
                 }
                 catch
@@ -507,6 +512,8 @@ namespace ObleRen
                     }
                 }
                 l_AsyncUserTokenLister.listenSocket.Close();
+                // Gives back the permit StartAccept took before the accept that failed.
+                m_maxNumberAcceptedClients.Release();
             }
             catch (Exception)
             {
@@ -567,7 +574,18 @@ namespace ObleRen
 
                 //继续准备接收新的数据
                 //获取连接通道  
-                Boolean willRaiseEvent = l_UserToken.Socket.ReceiveAsync(e);
+                Boolean willRaiseEvent;
+                try
+                {
+                    willRaiseEvent = l_UserToken.Socket.ReceiveAsync(e);
+                }
+                catch (Exception)
+                {
+                    // The callback may have closed the socket (FunStopConnection), so no receive
+                    // can be posted; the connection ends here instead.
+                    CloseClientSocket(e);
+                    return;
+                }
 
                 if (!willRaiseEvent)
                 {
@@ -627,7 +645,17 @@ namespace ObleRen
                     // m_oSendCache is replaced by the next message, which is why the finished one
                     // was handed to its callback directly rather than read from the token later.
                     l_UserToken.m_oSendCache = l_SendCache;
-                    l_bWillRaiseEvent = l_UserToken.Socket.SendAsync(l_UserToken.m_SocketAsyncEventArgsSend);
+                    try
+                    {
+                        l_bWillRaiseEvent = l_UserToken.Socket.SendAsync(l_UserToken.m_SocketAsyncEventArgsSend);
+                    }
+                    catch (Exception)
+                    {
+                        // The send never started, so the busy flag is cleared; else every later send
+                        // would only queue.
+                        l_UserToken.m_bSendBusy = false;
+                        throw;
+                    }
 
                     if (false == l_bWillRaiseEvent)
                     {
@@ -801,7 +829,17 @@ namespace ObleRen
                 // flag is the only one using the send args.
                 p_Token.m_SocketAsyncEventArgsSend.SetBuffer(p_SendCache.m_Buffer, 0, p_SendCache.m_Buffer.Length);
                 p_Token.m_oSendCache = p_SendCache;
-                l_bWillRaiseEvent = p_Token.Socket.SendAsync(p_Token.m_SocketAsyncEventArgsSend);
+                try
+                {
+                    l_bWillRaiseEvent = p_Token.Socket.SendAsync(p_Token.m_SocketAsyncEventArgsSend);
+                }
+                catch (Exception)
+                {
+                    // The send never started, so the busy flag is cleared; else every later send
+                    // would only queue.
+                    p_Token.m_bSendBusy = false;
+                    throw;
+                }
 
                 if (false == l_bWillRaiseEvent)
                 {
@@ -845,7 +883,17 @@ namespace ObleRen
                 bool l_bWillRaiseEvent;
                 p_Token.m_SocketAsyncEventArgsSend.SetBuffer(l_SendCacheTemp.m_Buffer, 0, l_SendCacheTemp.m_Buffer.Length);
                 p_Token.m_oSendCache = l_SendCacheTemp;
-                l_bWillRaiseEvent = p_Token.Socket.SendAsync(p_Token.m_SocketAsyncEventArgsSend);
+                try
+                {
+                    l_bWillRaiseEvent = p_Token.Socket.SendAsync(p_Token.m_SocketAsyncEventArgsSend);
+                }
+                catch (Exception)
+                {
+                    // The send never started, so the busy flag is cleared; else every later send
+                    // would only queue.
+                    p_Token.m_bSendBusy = false;
+                    throw;
+                }
 
                 if (false == l_bWillRaiseEvent)
                 {

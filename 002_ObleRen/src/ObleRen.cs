@@ -385,7 +385,8 @@ namespace ObleRen
                     _Param.m_Token = p_Token;
                     _Param.m_bsBuffer = new byte[iIndex - iStart];
                     System.Buffer.BlockCopy(Buffer, iStart, _Param.m_bsBuffer, 0, iIndex - iStart);
-                    System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(OnFunCallBackReceive), _Param);
+                    if (null != OnFunCallBackReceive)
+                        System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(OnFunCallBackReceive), _Param);
                 }
                 else
                 { //没有了新的数据包头数据
