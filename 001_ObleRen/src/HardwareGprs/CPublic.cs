@@ -1587,9 +1587,10 @@ namespace HardwareGprs
                 {
                     try
                     {
-                        if (strItems[i].Split(':')[0].Trim() == p_Parameter)
+                        string[] strKeyValue = strItems[i].Split(new char[] { ':' }, 2);
+                        if (strKeyValue[0].Trim() == p_Parameter)
                         {
-                            dtResult = DateTime.Parse(strItems[i].Substring(strItems[i].IndexOf(':') + 1));
+                            dtResult = DateTime.Parse(strKeyValue[1]);
                         }
                     }
                     catch (Exception ex)
