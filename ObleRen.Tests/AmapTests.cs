@@ -5,7 +5,7 @@ using Xunit;
 namespace ObleRen.Tests
 {
     /// <summary>
-    /// Jobs 12 and 13, against the Amap stand-in in stubs/.
+    /// WiFi and base-station location, against the Amap stand-in in stubs/.
     /// </summary>
     public class AmapTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace ObleRen.Tests
 {
     /// <summary>
-    /// Jobs 15 to 21: CPublic's helper groups.
+    /// CPublic's helper groups.
     /// </summary>
     public class CPublicTests
     {

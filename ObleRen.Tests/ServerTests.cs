@@ -11,7 +11,7 @@ using Xunit;
 namespace ObleRen.Tests
 {
     /// <summary>
-    /// Jobs 1 to 11 and 14: the window, and terminals served on its port over loopback.
+    /// The window, and terminals served on its port over loopback.
     /// </summary>
     public class ServerTests
     {
