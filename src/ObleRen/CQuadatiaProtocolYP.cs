@@ -11,7 +11,6 @@ namespace ObleRen
             try
             {
                 CQuadatiaTcpTransmisionParam pParam = (CQuadatiaTcpTransmisionParam)p_Obj;
-                CQuadatiaTokenCustomYP pToken = (CQuadatiaTokenCustomYP)pParam.m_Token.m_oUserObj;
 
                 pParam.m_iMessageLen = CQuadatiaTcpServer.FunEscapeReduction(ref pParam.m_bsBuffer);//转义还原
                 if (pParam.m_iMessageLen == 0)
@@ -90,13 +89,6 @@ namespace ObleRen
         //连接关闭
         public static void FunConnectClose(Object p_Obj)
         {
-            try
-            {
-                AsyncUserToken token = (AsyncUserToken)p_Obj;
-            }
-            catch (System.Exception ex)
-            {
-            }
         }
         //发送数据，发送完毕后调用回调函数
         public static void FunSend(AsyncUserToken p_Token, Byte[] p_Phone, UInt16 p_MessageId, UInt16 p_PackageCount, UInt16 p_PackageNumber, Byte[] p_Buffer, int p_Offset, int p_Len, CSendCache.CallBackSendEnd p_CallBack, Object p_Obj, out int p_SerialNumber)
@@ -127,17 +119,17 @@ namespace ObleRen
                 Buffer.BlockCopy(p_Param.m_bsBuffer, 5, bsPhoneOrImei, 0, 6);
                 if (!String.IsNullOrEmpty(sPhoneOrImei))
                 {
-                    Byte[] bytePlateNum = Encoding.ASCII.GetBytes(sPhoneOrImei);
-                    Byte[] p_Buffer = new Byte[3 + bytePlateNum.Length + 1];
-                    Buffer.BlockCopy(p_Param.m_bsBuffer, 11, p_Buffer, 0, 2);//p_Param.m_bsBuffer[11], p_Param.m_bsBuffer[12]
-                    p_Buffer[2] = 0;
+                    Byte[] bsPhoneOrImeiAscii = Encoding.ASCII.GetBytes(sPhoneOrImei);
+                    Byte[] bsBody = new Byte[3 + bsPhoneOrImeiAscii.Length + 1];
+                    Buffer.BlockCopy(p_Param.m_bsBuffer, 11, bsBody, 0, 2);//p_Param.m_bsBuffer[11], p_Param.m_bsBuffer[12]
+                    bsBody[2] = 0;
 
-                    Buffer.BlockCopy(bytePlateNum, 0, p_Buffer, 3, bytePlateNum.Length);
+                    Buffer.BlockCopy(bsPhoneOrImeiAscii, 0, bsBody, 3, bsPhoneOrImeiAscii.Length);
 
-                    p_Buffer[p_Buffer.Length - 1] = 0;
+                    bsBody[bsBody.Length - 1] = 0;
 
                     int iSerialNumber;
-                    FunSend(p_Param.m_Token, bsPhoneOrImei, 0x8100, 0, 0, p_Buffer, 0, p_Buffer.Length, null, null, out iSerialNumber);
+                    FunSend(p_Param.m_Token, bsPhoneOrImei, 0x8100, 0, 0, bsBody, 0, bsBody.Length, null, null, out iSerialNumber);
                 }
                 else
                 {
@@ -169,14 +161,14 @@ namespace ObleRen
 
                 if (!String.IsNullOrEmpty(sImei))
                 {
-                    Byte[] p_Buffer = new Byte[5];
+                    Byte[] bsBody = new Byte[5];
 
-                    Buffer.BlockCopy(p_Param.m_bsBuffer, 11, p_Buffer, 0, 2);//p_Param.m_bsBuffer[11], p_Param.m_bsBuffer[12]
-                    Buffer.BlockCopy(p_Param.m_bsBuffer, 1, p_Buffer, 2, 2);//p_Param.m_bsBuffer[1], p_Param.m_bsBuffer[2]
-                    p_Buffer[4] = 0;
+                    Buffer.BlockCopy(p_Param.m_bsBuffer, 11, bsBody, 0, 2);//p_Param.m_bsBuffer[11], p_Param.m_bsBuffer[12]
+                    Buffer.BlockCopy(p_Param.m_bsBuffer, 1, bsBody, 2, 2);//p_Param.m_bsBuffer[1], p_Param.m_bsBuffer[2]
+                    bsBody[4] = 0;
 
                     int iSerialNumber;
-                    FunSend(p_Param.m_Token, bsPhoneOrImei, 0x8001, 0, 0, p_Buffer, 0, p_Buffer.Length, null, null, out iSerialNumber);
+                    FunSend(p_Param.m_Token, bsPhoneOrImei, 0x8001, 0, 0, bsBody, 0, bsBody.Length, null, null, out iSerialNumber);
                 }
             }
             catch (System.Exception ex)
@@ -194,14 +186,14 @@ namespace ObleRen
 
                 Buffer.BlockCopy(p_Param.m_bsBuffer, 5, bsPhoneOrImei, 0, 6);
 
-                Byte[] p_Buffer = new Byte[5];
+                Byte[] bsBody = new Byte[5];
 
-                Buffer.BlockCopy(p_Param.m_bsBuffer, 11, p_Buffer, 0, 2);//p_Param.m_bsBuffer[11], p_Param.m_bsBuffer[12]
-                Buffer.BlockCopy(p_Param.m_bsBuffer, 1, p_Buffer, 2, 2);//p_Param.m_bsBuffer[1], p_Param.m_bsBuffer[2]
-                p_Buffer[4] = 0;
+                Buffer.BlockCopy(p_Param.m_bsBuffer, 11, bsBody, 0, 2);//p_Param.m_bsBuffer[11], p_Param.m_bsBuffer[12]
+                Buffer.BlockCopy(p_Param.m_bsBuffer, 1, bsBody, 2, 2);//p_Param.m_bsBuffer[1], p_Param.m_bsBuffer[2]
+                bsBody[4] = 0;
 
                 int iSerialNumber;
-                FunSend(p_Param.m_Token, bsPhoneOrImei, 0x8001, 0, 0, p_Buffer, 0, p_Buffer.Length, null, null, out iSerialNumber);
+                FunSend(p_Param.m_Token, bsPhoneOrImei, 0x8001, 0, 0, bsBody, 0, bsBody.Length, null, null, out iSerialNumber);
             }
             catch (System.Exception ex)
             {
@@ -217,13 +209,13 @@ namespace ObleRen
                 Byte[] bsPhoneOrImei = new Byte[6];
                 Buffer.BlockCopy(p_Param.m_bsBuffer, 5, bsPhoneOrImei, 0, 6);
 
-                Byte[] p_Buffer = new Byte[5];
-                Buffer.BlockCopy(p_Param.m_bsBuffer, 11, p_Buffer, 0, 2);//p_Param.m_bsBuffer[11], p_Param.m_bsBuffer[12]
-                Buffer.BlockCopy(p_Param.m_bsBuffer, 1, p_Buffer, 2, 2);//p_Param.m_bsBuffer[1], p_Param.m_bsBuffer[2]
-                p_Buffer[4] = 0;
+                Byte[] bsBody = new Byte[5];
+                Buffer.BlockCopy(p_Param.m_bsBuffer, 11, bsBody, 0, 2);//p_Param.m_bsBuffer[11], p_Param.m_bsBuffer[12]
+                Buffer.BlockCopy(p_Param.m_bsBuffer, 1, bsBody, 2, 2);//p_Param.m_bsBuffer[1], p_Param.m_bsBuffer[2]
+                bsBody[4] = 0;
 
                 int iSerialNumber;
-                FunSend(p_Param.m_Token, bsPhoneOrImei, 0x8001, 0, 0, p_Buffer, 0, p_Buffer.Length, null, null, out iSerialNumber);
+                FunSend(p_Param.m_Token, bsPhoneOrImei, 0x8001, 0, 0, bsBody, 0, bsBody.Length, null, null, out iSerialNumber);
 
                 if ((p_Param.m_bsBuffer[3] & 0x20) != 0)//捆绑
                 {
@@ -231,7 +223,7 @@ namespace ObleRen
                 }
                 string data = "位置信息 ----- ：";
                 data += "\r\n";
-                bool y二定位 = false;
+                bool b定位 = false;
 
 
                 String sPhoneOrImei = BitConverter.ToString(p_Param.m_bsBuffer, 5, 6);
@@ -278,7 +270,7 @@ namespace ObleRen
                 {
                     data += "定位";
                     data += "\r\n";
-                    y二定位 = true;
+                    b定位 = true;
                 }
                 else
                 {
@@ -324,7 +316,7 @@ namespace ObleRen
 
                 UInt16 iHeight;
                 //海拔
-                if (y二定位)
+                if (b定位)
                 {
                     iHeight = (UInt16)(((p_Param.m_bsBuffer[29] << 8) & 0xFF00)
                               | (p_Param.m_bsBuffer[30] & 0xFF));
@@ -344,22 +336,22 @@ namespace ObleRen
                 data += "方向：" + iDirection.ToString();
                 data += "\r\n";
                 //时间
-                StringBuilder test1 = new StringBuilder("20");
+                StringBuilder sbTime = new StringBuilder("20");
                 try
                 {
-                    test1.Append(p_Param.m_bsBuffer[35].ToString("x2"));
-                    test1.Append("-");
-                    test1.Append(p_Param.m_bsBuffer[36].ToString("x2"));
-                    test1.Append("-");
-                    test1.Append(p_Param.m_bsBuffer[37].ToString("x2"));
-                    test1.Append(" ");
-                    test1.Append(p_Param.m_bsBuffer[38].ToString("x2"));
-                    test1.Append(":");
-                    test1.Append(p_Param.m_bsBuffer[39].ToString("x2"));
-                    test1.Append(":");
-                    test1.Append(p_Param.m_bsBuffer[40].ToString("x2"));
+                    sbTime.Append(p_Param.m_bsBuffer[35].ToString("x2"));
+                    sbTime.Append("-");
+                    sbTime.Append(p_Param.m_bsBuffer[36].ToString("x2"));
+                    sbTime.Append("-");
+                    sbTime.Append(p_Param.m_bsBuffer[37].ToString("x2"));
+                    sbTime.Append(" ");
+                    sbTime.Append(p_Param.m_bsBuffer[38].ToString("x2"));
+                    sbTime.Append(":");
+                    sbTime.Append(p_Param.m_bsBuffer[39].ToString("x2"));
+                    sbTime.Append(":");
+                    sbTime.Append(p_Param.m_bsBuffer[40].ToString("x2"));
 
-                    data += test1;
+                    data += sbTime;
                     data += "\r\n";
                 }
                 catch (System.Exception)
@@ -378,155 +370,154 @@ namespace ObleRen
                             try
                             {
                                 iIndex += 2;
-                                string yixiaobiao1 = "";
-                                string yixiaobiao2 = "";
-                                string yixiaobiao3 = "";
-                                string yixiaobiao4 = "";
-                                string yixiaobiao5 = "";
-                                string yixiaobiao6 = "";
-                                string yixiaobiao7 = "";
-                                string yixiaobiao8 = "";
+                                string strWiFi1 = "";
+                                string strWiFi2 = "";
+                                string strWiFi3 = "";
+                                string strWiFi4 = "";
+                                string strWiFi5 = "";
+                                string strWiFi6 = "";
+                                string strWiFi7 = "";
+                                string strWiFi8 = "";
 
                                 Byte slen = p_Param.m_bsBuffer[iIndex - 1];
-                                Byte i54Len = (Byte)((int.Parse(slen.ToString()) - 1) / 7);
-                                if (y二定位 == false && i54Len > 0)
+                                Byte i54Len = (Byte)((slen - 1) / 7);
+                                if (b定位 == false && i54Len > 0)
                                 {
                                     iIndex += 1;
                                     for (; i54Len > 0; i54Len--)//配置位置信息
                                     {
-                                        Byte[] p_By = new byte[7];
-                                        Array.Copy(p_Param.m_bsBuffer, iIndex, p_By, 0, 7);
+                                        Byte[] bsWiFi = new byte[7];
+                                        Array.Copy(p_Param.m_bsBuffer, iIndex, bsWiFi, 0, 7);
 
-                                        String p_Strb = HardwareGprs.CPublic.FunByteArrayToHexStr(p_By);
-                                        p_Strb = p_Strb.Replace(" ", "");
-                                        int yiEF = p_By[6];
-                                        iData = i54Len;
-                                        switch (iData)
+                                        String strHex = HardwareGprs.CPublic.FunByteArrayToHexStr(bsWiFi);
+                                        strHex = strHex.Replace(" ", "");
+                                        int iSignal = bsWiFi[6];
+                                        switch (i54Len)
                                         {
                                             case 8:
-                                                if (yiEF == 0)
+                                                if (iSignal == 0)
                                                 {
-                                                    yixiaobiao8 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",0,";
+                                                    strWiFi8 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",0,";
                                                 }
                                                 else
                                                 {
-                                                    yixiaobiao8 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",-" + yiEF + ",";
+                                                    strWiFi8 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",-" + iSignal + ",";
                                                 }
 
                                                 iIndex += 7;
                                                 break;
                                             case 7:
-                                                if (yiEF == 0)
+                                                if (iSignal == 0)
                                                 {
-                                                    yixiaobiao7 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",0,";
+                                                    strWiFi7 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",0,";
                                                 }
                                                 else
                                                 {
-                                                    yixiaobiao7 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",-" + yiEF + ",";
+                                                    strWiFi7 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",-" + iSignal + ",";
                                                 }
 
                                                 iIndex += 7;
                                                 break;
                                             case 6:
-                                                if (yiEF == 0)
+                                                if (iSignal == 0)
                                                 {
-                                                    yixiaobiao6 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",0,";
+                                                    strWiFi6 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",0,";
                                                 }
                                                 else
                                                 {
-                                                    yixiaobiao6 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",-" + yiEF + ",";
+                                                    strWiFi6 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",-" + iSignal + ",";
                                                 }
 
                                                 iIndex += 7;
                                                 break;
                                             case 5:
-                                                if (yiEF == 0)
+                                                if (iSignal == 0)
                                                 {
-                                                    yixiaobiao5 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",0,";
+                                                    strWiFi5 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",0,";
                                                 }
                                                 else
                                                 {
-                                                    yixiaobiao5 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",-" + yiEF + ",";
+                                                    strWiFi5 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",-" + iSignal + ",";
                                                 }
 
                                                 iIndex += 7;
                                                 break;
                                             case 4:
-                                                if (yiEF == 0)
+                                                if (iSignal == 0)
                                                 {
-                                                    yixiaobiao4 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",0,";
+                                                    strWiFi4 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",0,";
                                                 }
                                                 else
                                                 {
-                                                    yixiaobiao4 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",-" + yiEF + ",";
+                                                    strWiFi4 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",-" + iSignal + ",";
                                                 }
 
                                                 iIndex += 7;
                                                 break;
                                             case 3:
-                                                if (yiEF == 0)
+                                                if (iSignal == 0)
                                                 {
-                                                    yixiaobiao3 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",0,";
+                                                    strWiFi3 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",0,";
                                                 }
                                                 else
                                                 {
-                                                    yixiaobiao3 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",-" + yiEF + ",";
+                                                    strWiFi3 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",-" + iSignal + ",";
                                                 }
 
                                                 iIndex += 7;
                                                 break;
                                             case 2:
-                                                if (yiEF == 0)
+                                                if (iSignal == 0)
                                                 {
-                                                    yixiaobiao2 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",0,";
+                                                    strWiFi2 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",0,";
                                                 }
                                                 else
                                                 {
-                                                    yixiaobiao2 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",-" + yiEF + ",";
+                                                    strWiFi2 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",-" + iSignal + ",";
                                                 }
 
                                                 iIndex += 7;
                                                 break;
                                             case 1:
-                                                if (yiEF == 0)
+                                                if (iSignal == 0)
                                                 {
-                                                    yixiaobiao1 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",0,";
+                                                    strWiFi1 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",0,";
                                                 }
                                                 else
                                                 {
-                                                    yixiaobiao1 = p_Strb.Substring(0, 2) + ":" + p_Strb.Substring(2, 2) + ":" + p_Strb.Substring(4, 2)
-                                                    + ":" + p_Strb.Substring(6, 2) + ":" + p_Strb.Substring(8, 2) + ":"
-                                                    + p_Strb.Substring(10, 2) + ",-" + yiEF + ",";
+                                                    strWiFi1 = strHex.Substring(0, 2) + ":" + strHex.Substring(2, 2) + ":" + strHex.Substring(4, 2)
+                                                    + ":" + strHex.Substring(6, 2) + ":" + strHex.Substring(8, 2) + ":"
+                                                    + strHex.Substring(10, 2) + ",-" + iSignal + ",";
                                                 }
 
                                                 iIndex += 7;
@@ -536,10 +527,10 @@ namespace ObleRen
                                                 break;
                                         }
                                     }
-                                    string yixiaobiao = yixiaobiao1 + "|" + yixiaobiao2 + "|" + yixiaobiao3 + "|" + yixiaobiao4 + "|" + yixiaobiao5 + "|" + yixiaobiao6 + "|" + yixiaobiao7 + "|" + yixiaobiao8;
-                                    yixiaobiao = yixiaobiao.Replace("||", "").Replace("||", "");
-                                    if (yixiaobiao.EndsWith("|")) yixiaobiao = yixiaobiao.Substring(0, yixiaobiao.Length - 1);
-                                    string results = OneNETAPI.C_GaoDe.FunWiFiFromGaoDe(yixiaobiao);//高德解析
+                                    string strMacs = strWiFi1 + "|" + strWiFi2 + "|" + strWiFi3 + "|" + strWiFi4 + "|" + strWiFi5 + "|" + strWiFi6 + "|" + strWiFi7 + "|" + strWiFi8;
+                                    strMacs = strMacs.Replace("||", "").Replace("||", "");
+                                    if (strMacs.EndsWith("|")) strMacs = strMacs.Substring(0, strMacs.Length - 1);
+                                    string results = OneNETAPI.C_GaoDe.FunWiFiFromGaoDe(strMacs);//高德解析
 
                                     if (results.Length > 0)
                                     {
