@@ -281,7 +281,6 @@ namespace ObleRen
         //监听端口关闭
         public static void FunListenClose(Object p_Token)
         {
-            AsyncUserTokenListen Token = (AsyncUserTokenListen)p_Token;
             if (null != OnFunCallBackListionClose)
                 OnFunCallBackListionClose(p_Token);
         }
@@ -289,8 +288,8 @@ namespace ObleRen
         //有新连接进来触发的回调函数。
         public static void FunCallBackConnectNew(Object p_Obj)
         {
-            AsyncUserToken p_Token = (AsyncUserToken)p_Obj;
-            switch (p_Token.m_ProtocolType)
+            AsyncUserToken token = (AsyncUserToken)p_Obj;
+            switch (token.m_ProtocolType)
             {
                 case CObleRen.QUADATIA_TcpTokenProtocolType_QUADATIA_YP:
                     {
@@ -309,8 +308,8 @@ namespace ObleRen
         //链接关闭时触发的回调函数。
         public static void FunCallBackConnectClose(Object p_Obj)
         {
-            AsyncUserToken p_Token = (AsyncUserToken)p_Obj;
-            switch (p_Token.m_ProtocolType)
+            AsyncUserToken token = (AsyncUserToken)p_Obj;
+            switch (token.m_ProtocolType)
             {
                 case CObleRen.QUADATIA_TcpTokenProtocolType_QUADATIA_YP:
                     {
@@ -343,9 +342,9 @@ namespace ObleRen
         //分析收到的数据流
         private static void FunReceiveYP(AsyncUserToken p_Token, byte[] p_Buffer, int p_Offset, int p_Len)
         {
-            byte[] Buffer = new byte[p_Token.m_bReseive.Length + p_Len];
-            System.Buffer.BlockCopy(p_Token.m_bReseive, 0, Buffer, 0, p_Token.m_bReseive.Length);
-            System.Buffer.BlockCopy(p_Buffer, p_Offset, Buffer, p_Token.m_bReseive.Length, p_Len);
+            byte[] bsBuffer = new byte[p_Token.m_bReseive.Length + p_Len];
+            Buffer.BlockCopy(p_Token.m_bReseive, 0, bsBuffer, 0, p_Token.m_bReseive.Length);
+            Buffer.BlockCopy(p_Buffer, p_Offset, bsBuffer, p_Token.m_bReseive.Length, p_Len);
             CQuadatiaTcpTransmisionParam _Param;
 
             int iStart = 0;
@@ -355,22 +354,22 @@ namespace ObleRen
             {
                 iStart = iIndex;
                 bHaveData = false;
-                if (iStart == Buffer.Length)
+                if (iStart == bsBuffer.Length)
                 {//没有剩余数据
                     p_Token.m_bReseive = new byte[0];
                     break;
                 }
 
-                if (Buffer[iIndex] != 0x7e)
+                if (bsBuffer[iIndex] != 0x7e)
                 { //数据包第一个字节无效
                     CObleRen.FunStopConnection(p_Token);
                     break;
                 }
                 iIndex++;
                 //寻找下一个协议头
-                while (iIndex < Buffer.Length)
+                while (iIndex < bsBuffer.Length)
                 {
-                    if (Buffer[iIndex] == 0x7e)
+                    if (bsBuffer[iIndex] == 0x7e)
                     {
                         bHaveData = true;
                         break;
@@ -384,26 +383,26 @@ namespace ObleRen
                     _Param.m_iTokenId = p_Token.m_Id;
                     _Param.m_Token = p_Token;
                     _Param.m_bsBuffer = new byte[iIndex - iStart];
-                    System.Buffer.BlockCopy(Buffer, iStart, _Param.m_bsBuffer, 0, iIndex - iStart);
+                    Buffer.BlockCopy(bsBuffer, iStart, _Param.m_bsBuffer, 0, iIndex - iStart);
                     if (null != OnFunCallBackReceive)
                         System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(OnFunCallBackReceive), _Param);
                 }
                 else
                 { //没有了新的数据包头数据
 
-                    if ((Buffer.Length - iStart) > 4096)
+                    if ((bsBuffer.Length - iStart) > 4096)
                     { //数据流超过上限
                         CObleRen.FunStopConnection(p_Token);
                         break;
                     }
                     if (iStart == 0)
                     {
-                        p_Token.m_bReseive = Buffer;
+                        p_Token.m_bReseive = bsBuffer;
                     }
                     else
                     {
-                        p_Token.m_bReseive = new byte[Buffer.Length - iStart];
-                        System.Buffer.BlockCopy(Buffer, iStart, p_Token.m_bReseive, 0, Buffer.Length - iStart);
+                        p_Token.m_bReseive = new byte[bsBuffer.Length - iStart];
+                        Buffer.BlockCopy(bsBuffer, iStart, p_Token.m_bReseive, 0, bsBuffer.Length - iStart);
                     }
                     break;
                 }
