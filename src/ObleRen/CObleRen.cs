@@ -90,7 +90,7 @@ namespace ObleRen
         /// <summary>
         /// 
         /// </summary>        
-        public int m_ProtocolType = 1;
+        public int m_ProtocolType = CObleRen.QUADATIA_TcpTokenProtocolType_QUADATIA_YP;
  
         /// <summary>
         /// 接收对象
@@ -144,7 +144,7 @@ namespace ObleRen
         /// <summary>
         /// 
         /// </summary>        
-        public int m_ProtocolType = 1;
+        public int m_ProtocolType = CObleRen.QUADATIA_TcpTokenProtocolType_QUADATIA_YP;
     }
  
     /// <summary>
@@ -369,7 +369,6 @@ namespace ObleRen
                 // ProcessAccept, until a connection slot is free.
                 m_maxNumberAcceptedClients.WaitOne();
                 bool willRaiseEvent = ((AsyncUserTokenListen)acceptEventArg.UserToken).listenSocket.AcceptAsync(acceptEventArg);
-                AsyncUserTokenListen oToken = (AsyncUserTokenListen)acceptEventArg.UserToken;
                 // A false return means the accept finished synchronously and no Completed event
                 // will fire, so it is handled inline here.
                 if (!willRaiseEvent)
@@ -913,10 +912,10 @@ namespace ObleRen
         /// <summary>
         /// 发送回调线程
         /// </summary>
-        /// <param name="p_Objedt"></param>
-        private static void FunSendCallBackThread(object p_Objedt)
+        /// <param name="p_Object"></param>
+        private static void FunSendCallBackThread(object p_Object)
         {
-            CSendCache l_SendCache = (CSendCache)p_Objedt;
+            CSendCache l_SendCache = (CSendCache)p_Object;
             // Runs on a thread-pool thread so user code never holds up the socket completion
             // thread; it is only queued when FunCallBackSendEnd is non-null.
             l_SendCache.FunCallBackSendEnd(l_SendCache);
