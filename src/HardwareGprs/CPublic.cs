@@ -34,7 +34,7 @@ namespace HardwareGprs
         /// <returns></returns>
         public static string FunLBSFromGaoDe(string strLac, string strCell, string strMcc, string strMnc)
         {
-            string strUserName = "";
+            string strResult = "";
 
             try
             {
@@ -70,8 +70,8 @@ namespace HardwareGprs
                 }
                 System.Xml.XmlDocument oDoc = new System.Xml.XmlDocument();
                 oDoc.LoadXml(rspMsg);
-                string info = oDoc.DocumentElement.SelectSingleNode("status").InnerText;
-                if (info == "1")
+                string status = oDoc.DocumentElement.SelectSingleNode("status").InnerText;
+                if (status == "1")
                 {
                     try
                     {
@@ -82,7 +82,7 @@ namespace HardwareGprs
                             System.Xml.XmlNodeList nodes2 = oDoc.DocumentElement.GetElementsByTagName("location");
                             if (nodes2.Count > 0)
                             {
-                                strUserName += nodes2[0].InnerText;
+                                strResult += nodes2[0].InnerText;
                             }
                         }
                         else if (strJieGuo == "INVALID_USER_KEY")
@@ -117,47 +117,47 @@ namespace HardwareGprs
                     catch
                     { }
                 }
-                else if (info == "0")
+                else if (status == "0")
                 {
                     CQuadatiaPublic.FunLogWrite((uint)tagDebugLevel.WARMING, "FunLBSFromGaoDe-0; %s", "GAO_DE-------------------------- 没有取到数据");
                 }
-                else if (info == "100")
+                else if (status == "100")
                 {
                     CQuadatiaPublic.FunLogWrite((uint)tagDebugLevel.WARMING, "FunLBSFromGaoDe-100; %s", "GAO_DE-------------------------- 站点数据维护中");
                 }
-                else if (info == "110")
+                else if (status == "110")
                 {
                     CQuadatiaPublic.FunLogWrite((uint)tagDebugLevel.WARMING, "FunLBSFromGaoDe-110; %s", "GAO_DE-------------------------- 参数格式错误\t一般为正则校验错误：字符、长度。");
                 }
-                else if (info == "120")
+                else if (status == "120")
                 {
                     CQuadatiaPublic.FunLogWrite((uint)tagDebugLevel.WARMING, "FunLBSFromGaoDe-120; %s", "GAO_DE-------------------------- 参数校验错误 一般为数据值范围或可选值错误");
                 }
-                else if (info == "300")
+                else if (status == "300")
                 {
                     CQuadatiaPublic.FunLogWrite((uint)tagDebugLevel.WARMING, "FunLBSFromGaoDe-300; %s", "GAO_DE-------------------------- 执行数据查询时出错");
                 }
-                else if (info == "404")
+                else if (status == "404")
                 {
                     CQuadatiaPublic.FunLogWrite((uint)tagDebugLevel.WARMING, "FunLBSFromGaoDe-404; %s", "GAO_DE-------------------------- 未收录此数据");
                 }
-                else if (info == "701")
+                else if (status == "701")
                 {
                     CQuadatiaPublic.FunLogWrite((uint)tagDebugLevel.WARMING, "FunLBSFromGaoDe-701; %s", "GAO_DE-------------------------- 未订阅该api服务 订阅后才可以使用");
                 }
-                else if (info == "702")
+                else if (status == "702")
                 {
                     CQuadatiaPublic.FunLogWrite((uint)tagDebugLevel.WARMING, "FunLBSFromGaoDe-702; %s", "GAO_DE-------------------------- 订阅过期 续费继续订阅后可用");
                 }
-                else if (info == "709")
+                else if (status == "709")
                 {
                     CQuadatiaPublic.FunLogWrite((uint)tagDebugLevel.WARMING, "FunLBSFromGaoDe-709; %s", "GAO_DE-------------------------- 违规暂停 账户违规锁定或因违规当天暂停");
                 }
-                else if (info == "900")
+                else if (status == "900")
                 {
                     CQuadatiaPublic.FunLogWrite((uint)tagDebugLevel.WARMING, "FunLBSFromGaoDe-900; %s", "GAO_DE-------------------------- 拒绝请求 KEY不正确或IP/网址未绑定");
                 }
-                else if (info == "901")
+                else if (status == "901")
                 {
                     CQuadatiaPublic.FunLogWrite((uint)tagDebugLevel.WARMING, "FunLBSFromGaoDe-901; %s", "GAO_DE-------------------------- 超过套餐限额 可第二天使用或升级套餐");
                 }
@@ -177,10 +177,10 @@ namespace HardwareGprs
                 }
                 catch
                 { }
-                strUserName = "";
+                strResult = "";
             }
 
-            return strUserName;
+            return strResult;
         }
 
         /// <summary>
@@ -191,9 +191,7 @@ namespace HardwareGprs
         /// <returns></returns>
         public static UInt16 FunBytesToUInt16Big(Byte[] p_Begin, int p_Offset)
         {
-            UInt16 m_tempData = 0;
-            m_tempData = (UInt16)(((p_Begin[p_Offset + 0] << 8) & 0xFF00) | ((p_Begin[p_Offset + 1]) & 0xFF));
-            return m_tempData;
+            return (UInt16)(((p_Begin[p_Offset + 0] << 8) & 0xFF00) | ((p_Begin[p_Offset + 1]) & 0xFF));
         }
 
         /// <summary>
@@ -204,12 +202,10 @@ namespace HardwareGprs
         /// <returns></returns>
         public static UInt32 FunBytesToUInt32Big(Byte[] p_Begin, int p_Offset)
         {
-            UInt32 m_tempData = 0;
-            m_tempData = (UInt32)p_Begin[p_Offset + 0] << 24 & 0xFF000000
+            return (UInt32)p_Begin[p_Offset + 0] << 24 & 0xFF000000
                 | (UInt32)p_Begin[p_Offset + 1] << 16 & 0xFF0000
                 | (UInt32)p_Begin[p_Offset + 2] << 8 & 0xFF00
                 | (UInt32)(p_Begin[p_Offset + 3]) & 0xFF;
-            return m_tempData;
         }
 
         /// <summary>
@@ -372,22 +368,22 @@ namespace HardwareGprs
         /// <summary>
         /// 由角度转换来的距离(相差)
         /// </summary>
-        /// <param name="p_JingDu1">精度1</param>
+        /// <param name="p_JingDu1">经度1</param>
         /// <param name="p_WeiDu1">纬度1</param>
-        /// <param name="p_JingDu2">精度2</param>
+        /// <param name="p_JingDu2">经度2</param>
         /// <param name="p_WeiDu2">纬度2</param>
         /// <returns></returns>
         public static Double FunDegreesToMetres(Double p_JingDu1, Double p_WeiDu1, Double p_JingDu2, Double p_WeiDu2)
         {
             try
             {
-                double DEF_PI = 0.017453292;
-                double M_PI = 1 / DEF_PI;
-                p_WeiDu1 *= DEF_PI;
-                p_JingDu1 *= DEF_PI;
-                p_WeiDu2 *= DEF_PI;
-                p_JingDu2 *= DEF_PI;
-                return 111120 * M_PI * Math.Acos(Math.Max(-1, Math.Min(1, Math.Sin(p_WeiDu1) * Math.Sin(p_WeiDu2) + Math.Cos(p_WeiDu1) * Math.Cos(p_WeiDu2) * Math.Cos(p_JingDu2 - p_JingDu1)))) * 1.0005;
+                double dRadianPerDegree = 0.017453292;
+                double dDegreePerRadian = 1 / dRadianPerDegree;
+                p_WeiDu1 *= dRadianPerDegree;
+                p_JingDu1 *= dRadianPerDegree;
+                p_WeiDu2 *= dRadianPerDegree;
+                p_JingDu2 *= dRadianPerDegree;
+                return 111120 * dDegreePerRadian * Math.Acos(Math.Max(-1, Math.Min(1, Math.Sin(p_WeiDu1) * Math.Sin(p_WeiDu2) + Math.Cos(p_WeiDu1) * Math.Cos(p_WeiDu2) * Math.Cos(p_JingDu2 - p_JingDu1)))) * 1.0005;
             }
             catch (Exception ex)
             {
@@ -785,9 +781,9 @@ namespace HardwareGprs
                     strJwd = strJwd + "0";
                 }
                 byte[] bTemp = new byte[strJwd.Length / 2];
-                for (int p_iIndex = 0; p_iIndex < bTemp.Length; p_iIndex++)
+                for (int i = 0; i < bTemp.Length; i++)
                 {
-                    bTemp[p_iIndex] = (byte)((strJwd[p_iIndex * 2] << 4) & 0xF0 | (strJwd[p_iIndex * 2 + 1]) & 0xF);
+                    bTemp[i] = (byte)((strJwd[i * 2] << 4) & 0xF0 | (strJwd[i * 2 + 1]) & 0xF);
                 }
                 return bTemp;
             }
@@ -812,9 +808,9 @@ namespace HardwareGprs
                 p_Data += "?";
             }
             byte[] btResult = new byte[p_Data.Length / 2];
-            for (int p_Index = 0; p_Index < btResult.Length; p_Index++)
+            for (int i = 0; i < btResult.Length; i++)
             {
-                btResult[p_Index] = (byte)((p_Data[p_Index * 2] << 4) & 0xF0 | (p_Data[p_Index * 2 + 1]) & 0xF);
+                btResult[i] = (byte)((p_Data[i * 2] << 4) & 0xF0 | (p_Data[i * 2 + 1]) & 0xF);
             }
             return btResult;
         }
@@ -1073,7 +1069,7 @@ namespace HardwareGprs
                 string strResult = p_str;
                 for (int i = 0; i < strResult.Length; i++)
                 {
-                    if (Convert.ToInt32(Convert.ToChar(strResult.Substring(i, 1))) >= Convert.ToInt32(Convert.ToChar(128)))
+                    if (strResult[i] >= 128)
                     {
                         iShuangZiJie++;
                     }
@@ -1545,15 +1541,15 @@ namespace HardwareGprs
             try
             {
                 string strJson = Encoding.GetEncoding("UTF-8").GetString(p_bsData);
-                string[] strItems = strJson.Replace('{', ' ').ToString().Replace('}', ' ').Split(',');
+                string[] strItems = strJson.Replace('{', ' ').Replace('}', ' ').Split(',');
                 for (int i = 0; i < strItems.Length; i++)
                 {
                     try
                     {
-                        string[] strKeyValue = strItems[i].ToString().Split(new char[] { ':' }, 2);
+                        string[] strKeyValue = strItems[i].Split(new char[] { ':' }, 2);
                         if (strKeyValue[0].Replace('\'', ' ').Replace('"', ' ').Trim() == p_Parameter)
                         {
-                            strResult = strKeyValue[1].ToString().Replace('\'', ' ').Trim().ToString().Replace('"', ' ').Trim();
+                            strResult = strKeyValue[1].Replace('\'', ' ').Trim().Replace('"', ' ').Trim();
                             break;
                         }
                     }
@@ -1582,7 +1578,7 @@ namespace HardwareGprs
             try
             {
                 string strJson = Encoding.GetEncoding("UTF-8").GetString(p_bsData);
-                string[] strItems = strJson.Replace('{', ' ').ToString().Replace('}', ' ').Replace('\'', ' ').Trim().ToString().Replace('"', ' ').Trim().Split(',');
+                string[] strItems = strJson.Replace('{', ' ').Replace('}', ' ').Replace('\'', ' ').Trim().Replace('"', ' ').Trim().Split(',');
                 for (int i = 0; i < strItems.Length; i++)
                 {
                     try
@@ -1621,8 +1617,7 @@ namespace HardwareGprs
                 byte[] btTemp = new byte[p_Bytelist.Length + p_Length];
                 p_Bytelist.CopyTo(btTemp, 0);
                 Array.Copy(p_Byte, p_Index, btTemp, p_Bytelist.Length, p_Length);
-                p_Bytelist = btTemp;
-                return p_Bytelist;
+                return btTemp;
             }
             catch (Exception ex)
             {
