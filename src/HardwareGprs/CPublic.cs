@@ -1828,92 +1828,92 @@ namespace HardwareGprs
         {
             try
             {
-                int p_iHunHeDingWei = 0;
-                int p_iChuChangSheZhi = 0;
-                int p_Index = 0;
-                int pIndex = 0;
-                byte[] p_Byte = new byte[0];
+                int iHunHeDingWei = 0;
+                int iChuChangSheZhi = 0;
+                int iDataIndex = 0;
+                int iLen = 0;
+                byte[] btBuffer = new byte[0];
                 switch (p_usCmd)
                 {
                     case 0x5A:
-                        p_Byte = new byte[7];
-                        while (p_Index != p_Data.Length)
+                        btBuffer = new byte[7];
+                        while (iDataIndex != p_Data.Length)
                         {
-                            if (p_Index == 0)
+                            if (iDataIndex == 0)
                             {
-                                byte[] btTemp = BitConverter.GetBytes(Convert.ToUInt16(p_Data[p_Index]));
-                                Array.Copy(btTemp, 0, p_Byte, pIndex, btTemp.Length);
-                                pIndex += btTemp.Length;
-                                p_Index++;
+                                byte[] btTemp = BitConverter.GetBytes(Convert.ToUInt16(p_Data[iDataIndex]));
+                                Array.Copy(btTemp, 0, btBuffer, iLen, btTemp.Length);
+                                iLen += btTemp.Length;
+                                iDataIndex++;
                             }
-                            else if (p_Index == 1)
+                            else if (iDataIndex == 1)
                             {
-                                p_Byte[pIndex] = Convert.ToByte(p_Data[p_Index]);
-                                pIndex++;
-                                p_Index++;
+                                btBuffer[iLen] = Convert.ToByte(p_Data[iDataIndex]);
+                                iLen++;
+                                iDataIndex++;
                             }
-                            else if (p_Index == 2)
+                            else if (iDataIndex == 2)
                             {
-                                p_Byte[pIndex] = Convert.ToByte(p_Data[p_Index]);
-                                pIndex++;
-                                p_Index++;
+                                btBuffer[iLen] = Convert.ToByte(p_Data[iDataIndex]);
+                                iLen++;
+                                iDataIndex++;
                             }
-                            else if (p_Index == 3)
+                            else if (iDataIndex == 3)
                             {
-                                p_Byte[pIndex] = Convert.ToByte(p_Data[p_Index]);
-                                pIndex++;
-                                p_Index++;
+                                btBuffer[iLen] = Convert.ToByte(p_Data[iDataIndex]);
+                                iLen++;
+                                iDataIndex++;
                             }
-                            else if (p_Index == 4)
+                            else if (iDataIndex == 4)
                             {
-                                p_Byte[pIndex] = Convert.ToByte(p_Data[p_Index]);
-                                pIndex++;
-                                p_Index++;
+                                btBuffer[iLen] = Convert.ToByte(p_Data[iDataIndex]);
+                                iLen++;
+                                iDataIndex++;
                             }
-                            else if (p_Index == 5)
+                            else if (iDataIndex == 5)
                             {
-                                p_iHunHeDingWei = int.Parse(p_Data[p_Index].ToString());
-                                p_Index+=1;
+                                iHunHeDingWei = int.Parse(p_Data[iDataIndex].ToString());
+                                iDataIndex++;
                             }
-                            else if (p_Index == 6)
+                            else if (iDataIndex == 6)
                             {
-                                p_iChuChangSheZhi = int.Parse(p_Data[p_Index].ToString());
-                                p_Index++;
+                                iChuChangSheZhi = int.Parse(p_Data[iDataIndex].ToString());
+                                iDataIndex++;
                             }
                             else
                             {
-                                p_Index++;
+                                iDataIndex++;
                             }
                         }
                         break;
                     case 0x5B:
-                        p_Byte = new byte[7];
-                        while (p_Index != p_Data.Length)
+                        btBuffer = new byte[7];
+                        while (iDataIndex != p_Data.Length)
                         {
-                            if (p_Index == 0)
+                            if (iDataIndex == 0)
                             {
-                                byte[] btTemp = BitConverter.GetBytes(Convert.ToUInt16(p_Data[p_Index]));
-                                Array.Copy(btTemp, 0, p_Byte, pIndex, btTemp.Length);
-                                pIndex += btTemp.Length;
-                                p_Index++;
+                                byte[] btTemp = BitConverter.GetBytes(Convert.ToUInt16(p_Data[iDataIndex]));
+                                Array.Copy(btTemp, 0, btBuffer, iLen, btTemp.Length);
+                                iLen += btTemp.Length;
+                                iDataIndex++;
                             }
                             else
                             {
-                                p_Index++;
+                                iDataIndex++;
                             }
                         }
                         break;
                     default:
                         break;
                 }
-                byte[] p_Send = new byte[pIndex];
-                Array.Copy(p_Byte, p_Send, pIndex);
+                byte[] btSend = new byte[iLen];
+                Array.Copy(btBuffer, btSend, iLen);
                 if (p_iXieYiLeiXing == 2)
                 {
                     if (p_usCmd == 0x5A && p_Data.Length > 4)
-                        return Fun5AXieYiDaBao(p_usCmd, p_iHunHeDingWei, p_iChuChangSheZhi, p_Send, Convert.ToByte(p_Data[4]));
+                        return Fun5AXieYiDaBao(p_usCmd, iHunHeDingWei, iChuChangSheZhi, btSend, Convert.ToByte(p_Data[4]));
                     else
-                        return Fun5AXieYiDaBaoChild(p_usCmd, p_iHunHeDingWei, p_iChuChangSheZhi, p_Send);
+                        return Fun5AXieYiDaBaoChild(p_usCmd, iHunHeDingWei, iChuChangSheZhi, btSend);
                 }
                 else
                 {
@@ -1932,8 +1932,8 @@ namespace HardwareGprs
         /// 打包 5A 协议
         /// </summary>
         /// <param name="p_ZhiLing"></param>
-        /// <param name="p_iHunHeDingWei"></param>
-        /// <param name="p_iChuChangSheZhi"></param>
+        /// <param name="iHunHeDingWei"></param>
+        /// <param name="iChuChangSheZhi"></param>
         /// <param name="p_NeiRong">数据内容</param>
         /// <param name="p_bXiuMianTianShu"></param>
         /// <returns></returns>
