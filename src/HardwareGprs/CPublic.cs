@@ -1932,8 +1932,8 @@ namespace HardwareGprs
         /// 打包 5A 协议
         /// </summary>
         /// <param name="p_ZhiLing"></param>
-        /// <param name="iHunHeDingWei"></param>
-        /// <param name="iChuChangSheZhi"></param>
+        /// <param name="p_iHunHeDingWei"></param>
+        /// <param name="p_iChuChangSheZhi"></param>
         /// <param name="p_NeiRong">数据内容</param>
         /// <param name="p_bXiuMianTianShu"></param>
         /// <returns></returns>
