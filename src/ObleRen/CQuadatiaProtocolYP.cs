@@ -10,65 +10,65 @@ namespace ObleRen
         {
             try
             {
-                CQuadatiaTcpTransmisionParam pParam = (CQuadatiaTcpTransmisionParam)p_Obj;
+                CQuadatiaTcpTransmisionParam param = (CQuadatiaTcpTransmisionParam)p_Obj;
 
-                pParam.m_iMessageLen = CQuadatiaTcpServer.FunEscapeReduction(ref pParam.m_bsBuffer);//转义还原
-                if (pParam.m_iMessageLen == 0)
+                param.m_iMessageLen = CQuadatiaTcpServer.FunEscapeReduction(ref param.m_bsBuffer);//转义还原
+                if (param.m_iMessageLen == 0)
                 {
                     return;
                 }
-                CQuadatiaPublicNameSpace.CQuadatiaPublic.FunLogWrite(8, "FunReceiveThread-Log; %s", "接收到数据:" + HardwareGprs.CPublic.FunByteArrayToHexStr(pParam.m_bsBuffer));
+                CQuadatiaPublicNameSpace.CQuadatiaPublic.FunLogWrite(8, "FunReceiveThread-Log; %s", "接收到数据:" + HardwareGprs.CPublic.FunByteArrayToHexStr(param.m_bsBuffer));
 
-                pParam.m_iMessageContentLen = (pParam.m_bsBuffer[3] & 0x03) << 8 & 0xFF00
-                                    | pParam.m_bsBuffer[4] & 0xFF;
-                if ((pParam.m_bsBuffer[3] & 0x20) == 0)
+                param.m_iMessageContentLen = (param.m_bsBuffer[3] & 0x03) << 8 & 0xFF00
+                                    | param.m_bsBuffer[4] & 0xFF;
+                if ((param.m_bsBuffer[3] & 0x20) == 0)
                 {
-                    if (pParam.m_iMessageLen != (pParam.m_iMessageContentLen + 15))
+                    if (param.m_iMessageLen != (param.m_iMessageContentLen + 15))
                     {
                         return;
                     }
                 }
                 else
                 {
-                    if (pParam.m_iMessageLen != (pParam.m_iMessageContentLen + 19))
+                    if (param.m_iMessageLen != (param.m_iMessageContentLen + 19))
                     {
                         return;
                     }
                 }
 
-                int iIndex = pParam.m_iMessageLen - 2;
-                Byte bByte = pParam.m_bsBuffer[1];
+                int iIndex = param.m_iMessageLen - 2;
+                Byte bByte = param.m_bsBuffer[1];
                 for (; iIndex > 1; iIndex--)
-                    bByte ^= pParam.m_bsBuffer[iIndex];
+                    bByte ^= param.m_bsBuffer[iIndex];
 
                 if (bByte != 0)
                 {
                     return;
                 }
 
-                CQuadatiaDebug.FunView("接收数据: %s", HardwareGprs.CPublic.FunByteArrayToHexStr(pParam.m_bsBuffer));
+                CQuadatiaDebug.FunView("接收数据: %s", HardwareGprs.CPublic.FunByteArrayToHexStr(param.m_bsBuffer));
 
-                UInt16 iMessageFlag = (UInt16)(((pParam.m_bsBuffer[1]) << 8) | (pParam.m_bsBuffer[2] & 0xFF));
+                UInt16 iMessageFlag = (UInt16)(((param.m_bsBuffer[1]) << 8) | (param.m_bsBuffer[2] & 0xFF));
                 if (iMessageFlag == 0x0100)//注册
                 {
-                    FunProcessRegister(pParam);
+                    FunProcessRegister(param);
                 }
                 else if (iMessageFlag == 0x0102)//鉴权
                 {
-                    FunProcessAuthentication(pParam);
+                    FunProcessAuthentication(param);
                 }
                 else
                 {
                     switch (iMessageFlag)
                     {
                         case 0x0001:
-                            FunProcessGenericResponse(pParam);
+                            FunProcessGenericResponse(param);
                             break;
                         case 0x0002://心跳
-                            FunProcessHeartbeat(pParam);
+                            FunProcessHeartbeat(param);
                             break;
                         case 0x0200://位置信息汇报
-                            FunProcessPosition(pParam);
+                            FunProcessPosition(param);
                             break;
                     }
                 }

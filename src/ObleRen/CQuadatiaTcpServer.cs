@@ -345,7 +345,7 @@ namespace ObleRen
             byte[] bsBuffer = new byte[p_Token.m_bReseive.Length + p_Len];
             Buffer.BlockCopy(p_Token.m_bReseive, 0, bsBuffer, 0, p_Token.m_bReseive.Length);
             Buffer.BlockCopy(p_Buffer, p_Offset, bsBuffer, p_Token.m_bReseive.Length, p_Len);
-            CQuadatiaTcpTransmisionParam _Param;
+            CQuadatiaTcpTransmisionParam param;
 
             int iStart = 0;
             int iIndex = 0;
@@ -379,13 +379,13 @@ namespace ObleRen
                 if (bHaveData)
                 {
                     iIndex++;
-                    _Param = new CQuadatiaTcpTransmisionParam();
-                    _Param.m_iTokenId = p_Token.m_Id;
-                    _Param.m_Token = p_Token;
-                    _Param.m_bsBuffer = new byte[iIndex - iStart];
-                    Buffer.BlockCopy(bsBuffer, iStart, _Param.m_bsBuffer, 0, iIndex - iStart);
+                    param = new CQuadatiaTcpTransmisionParam();
+                    param.m_iTokenId = p_Token.m_Id;
+                    param.m_Token = p_Token;
+                    param.m_bsBuffer = new byte[iIndex - iStart];
+                    Buffer.BlockCopy(bsBuffer, iStart, param.m_bsBuffer, 0, iIndex - iStart);
                     if (null != OnFunCallBackReceive)
-                        System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(OnFunCallBackReceive), _Param);
+                        System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(OnFunCallBackReceive), param);
                 }
                 else
                 { //没有了新的数据包头数据
